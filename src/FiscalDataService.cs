@@ -6,7 +6,6 @@ using System.Reactive.Disposables;
 using System.Reactive.Linq;
 using System.Threading;
 using System.Threading.Tasks;
-using UniversalCommunicatorClientLibrary.CommandResult;
 using UniversalCommunicatorPlugin.App.Extensions;
 using UniversalCommunicatorPlugin.App.Helpers;
 using UniversalCommunicatorPlugin.App.Interfaces;
