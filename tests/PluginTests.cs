@@ -1,0 +1,90 @@
+using Resto.Front.Api;
+using System;
+using System.Threading;
+using UniversalCommunicatorPlugin.App.Models;
+using Xunit;
+
+namespace UniversalCommunicatorPlugin.Tests
+{
+    // One class, since PluginContext is static. Each wait outlasts the plug-in's ten-second tick.
+    public class PluginTests
+    {
+        private const string Key = "UniversalCommunicator";
+        private static readonly TimeSpan Tick = TimeSpan.FromSeconds(11);
+        private readonly InMemoryOperationService _host = new InMemoryOperationService();
+
+        public PluginTests() => PluginContext.Operations = _host;
+
+        private static SendExternalData Data(Guid order, long number) => new SendExternalData
+        {
+            Order = order,
+            Key = Key,
+            ExternalData = $"{{\"FiscalDocumentNumber\":{number},\"FiscalSign\":\"s{number}\"}}"
+        };
+
+        [Fact]
+        public void QueuedDataIsWrittenIntoItsOrderOnTheNextTick()
+        {
+            var order = _host.AddOrder(Guid.NewGuid(), 1);
+            using var plugin = new Plugin();
+            var service = plugin.FiscalDataService;
+            service.AddFiscalInfo(Data(order.Id, 1));
+            service.AddFiscalInfo(Data(order.Id, 2));
+            Assert.Equal(2, service.GetFiscalInfo(order.Id).FiscalDocumentNumber);
+            Assert.Null(_host.TryGetOrderExternalDataByKey(order, Key));
+
+            Thread.Sleep(Tick);
+
+            Assert.Equal(Data(order.Id, 2).ExternalData, _host.TryGetOrderExternalDataByKey(order, Key));
+            var info = service.GetFiscalInfo(order.Id);
+            Assert.Equal((2, "s2"), (info.FiscalDocumentNumber, info.FiscalSign));
+        }
+
+        [Fact]
+        public void DeletedOrdersDataIsDroppedAndMissingOrdersDataWaitsForTheOrder()
+        {
+            var deleted = _host.AddOrder(Guid.NewGuid(), 1);
+            _host.DeleteOrder(deleted.Id);
+            var missing = Guid.NewGuid();
+            using var plugin = new Plugin();
+            var service = plugin.FiscalDataService;
+            service.AddFiscalInfo(Data(deleted.Id, 1));
+            service.AddFiscalInfo(Data(missing, 2));
+
+            Thread.Sleep(Tick);
+
+            Assert.Null(_host.TryGetOrderExternalDataByKey(deleted, Key));
+            Assert.Null(service.GetFiscalInfo(deleted.Id));
+            Assert.Equal(2, service.GetFiscalInfo(missing).FiscalDocumentNumber);
+            var order = _host.AddOrder(missing, 2);
+
+            Thread.Sleep(Tick);
+
+            Assert.Equal(Data(missing, 2).ExternalData, _host.TryGetOrderExternalDataByKey(order, Key));
+        }
+
+        [Fact]
+        public void GetFiscalInfoGivesNullForAnUnknownOrderOrOneWithNothingStored()
+        {
+            var order = _host.AddOrder(Guid.NewGuid(), 1);
+            using var plugin = new Plugin();
+
+            Assert.Null(plugin.FiscalDataService.GetFiscalInfo(Guid.NewGuid()));
+            Assert.Null(plugin.FiscalDataService.GetFiscalInfo(order.Id));
+        }
+
+        [Fact]
+        public void DisposeDropsQueuedDataUnwritten()
+        {
+            var order = _host.AddOrder(Guid.NewGuid(), 1);
+            var plugin = new Plugin();
+            plugin.FiscalDataService.AddFiscalInfo(Data(order.Id, 1));
+
+            plugin.Dispose();
+            Thread.Sleep(Tick);
+
+            Assert.Null(plugin.FiscalDataService.GetFiscalInfo(order.Id));
+            Assert.Null(_host.TryGetOrderExternalDataByKey(order, Key));
+        }
+    }
+}
