@@ -6,7 +6,7 @@ using System.Threading;
 using UniversalCommunicatorPlugin;
 using UniversalCommunicatorPlugin.App.Models;
 
-// Plays the host's part: one order for each argument, the JSON of a SaleResponseInfo.
+// One order for each argument, the JSON of a SaleResponseInfo.
 const string Key = "UniversalCommunicator";
 var host = new InMemoryOperationService();
 PluginContext.Operations = host;

@@ -1,6 +1,5 @@
-// A stand-in for the host's plug-in API (Resto.Front.Api), which cannot be had here: only the
-// members that the plug-in calls, and InMemoryOperationService, which plays the host's part for
-// the tests and the example.
+// A stand-in for the host's API, Resto.Front.Api, which cannot be had here: the members the
+// plug-in calls, and InMemoryOperationService, an in-memory host for the tests and the example.
 using Resto.Front.Api.Data.Orders;
 using Resto.Front.Api.Editors;
 using System;
@@ -25,7 +24,6 @@ namespace Resto.Front.Api
         string TryGetOrderExternalDataByKey(IOrder order, string key);
     }
 
-    /// <summary>Orders that a caller adds and marks deleted, and the external data stored in them.</summary>
     public class InMemoryOperationService : IOperationService
     {
         private readonly ConcurrentDictionary<Guid, Order> _orders = new ConcurrentDictionary<Guid, Order>();

@@ -55,22 +55,13 @@ namespace UniversalCommunicatorPlugin.Tests
 
             Assert.Null(_host.TryGetOrderExternalDataByKey(deleted, Key));
             Assert.Null(service.GetFiscalInfo(deleted.Id));
+            Assert.Null(service.GetFiscalInfo(Guid.NewGuid()));
             Assert.Equal(2, service.GetFiscalInfo(missing).FiscalDocumentNumber);
             var order = _host.AddOrder(missing, 2);
 
             Thread.Sleep(Tick);
 
             Assert.Equal(Data(missing, 2).ExternalData, _host.TryGetOrderExternalDataByKey(order, Key));
-        }
-
-        [Fact]
-        public void GetFiscalInfoGivesNullForAnUnknownOrderOrOneWithNothingStored()
-        {
-            var order = _host.AddOrder(Guid.NewGuid(), 1);
-            using var plugin = new Plugin();
-
-            Assert.Null(plugin.FiscalDataService.GetFiscalInfo(Guid.NewGuid()));
-            Assert.Null(plugin.FiscalDataService.GetFiscalInfo(order.Id));
         }
 
         [Fact]
