@@ -61,7 +61,7 @@ namespace UniversalCommunicatorPlugin.App.Services
                     }
                     catch (Exception ex)
                     {
-                        PluginContext.Logger.Information(ex, "При попытки записи данных фискализации в заказ {0}:{1} произошел сбой: {2}", order.Number, order.Id, ex.Message);
+                        PluginContext.Logger.Information(ex, "При попытки записи данных фискализации в заказ {0}:{1} произошел сбой: {2}", order?.Number, data.Order, ex.Message);
                     }
                 }
             }

@@ -33,7 +33,7 @@ namespace Resto.Front.Api
 
         public void DeleteOrder(Guid id) => _orders[id].Status = OrderStatus.Deleted;
 
-        public IOrder GetOrderById(Guid orderId) => _orders.TryGetValue(orderId, out var order) ? order : null;
+        public virtual IOrder GetOrderById(Guid orderId) => _orders.TryGetValue(orderId, out var order) ? order : null;
 
         public IEditSession CreateEditSession() => new EditSession { ExternalData = _externalData };
 

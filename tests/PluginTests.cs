@@ -1,4 +1,5 @@
 using Resto.Front.Api;
+using Resto.Front.Api.Data.Orders;
 using System;
 using System.Threading;
 using UniversalCommunicatorPlugin.App.Models;
@@ -11,9 +12,20 @@ namespace UniversalCommunicatorPlugin.Tests
     {
         private const string Key = "UniversalCommunicator";
         private static readonly TimeSpan Tick = TimeSpan.FromSeconds(11);
-        private readonly InMemoryOperationService _host = new InMemoryOperationService();
+        private readonly Host _host = new Host();
 
         public PluginTests() => PluginContext.Operations = _host;
+
+        private class Host : InMemoryOperationService
+        {
+            public Action<Guid> Looking;
+
+            public override IOrder GetOrderById(Guid orderId)
+            {
+                Looking?.Invoke(orderId);
+                return base.GetOrderById(orderId);
+            }
+        }
 
         private static SendExternalData Data(Guid order, long number) => new SendExternalData
         {
@@ -58,7 +70,9 @@ namespace UniversalCommunicatorPlugin.Tests
             Assert.Null(service.GetFiscalInfo(Guid.NewGuid()));
             Assert.Equal(2, service.GetFiscalInfo(missing).FiscalDocumentNumber);
             var order = _host.AddOrder(missing, 2);
+            _host.Looking = _ => { _host.Looking = null; throw new TimeoutException(); };
 
+            Thread.Sleep(Tick);
             Thread.Sleep(Tick);
 
             Assert.Equal(Data(missing, 2).ExternalData, _host.TryGetOrderExternalDataByKey(order, Key));
