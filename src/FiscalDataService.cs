@@ -52,8 +52,8 @@ namespace UniversalCommunicatorPlugin.App.Services
                         }
                         // Reached for deleted orders too, so their data is dropped unwritten. A
                         // missing order or a failed submit skips this line, and the entry is
-                        // retried on the next tick.
-                        _saleResponseCache.Remove(data);
+                        // retried on the next tick. Newer data queued meanwhile stays.
+                        _saleResponseCache.Edit(cache => { if (cache.Lookup(data.Order) == data) cache.Remove(data); });
                     }
                     catch (ArgumentNullException ex)
                     {

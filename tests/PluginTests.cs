@@ -44,12 +44,18 @@ namespace UniversalCommunicatorPlugin.Tests
             service.AddFiscalInfo(Data(order.Id, 2));
             Assert.Equal(2, service.GetFiscalInfo(order.Id).FiscalDocumentNumber);
             Assert.Null(_host.TryGetOrderExternalDataByKey(order, Key));
+            // Newer data comes while the pass writes the older.
+            _host.Looking = _ => { _host.Looking = null; service.AddFiscalInfo(Data(order.Id, 3)); };
 
             Thread.Sleep(Tick);
 
             Assert.Equal(Data(order.Id, 2).ExternalData, _host.TryGetOrderExternalDataByKey(order, Key));
+
+            Thread.Sleep(Tick);
+
+            Assert.Equal(Data(order.Id, 3).ExternalData, _host.TryGetOrderExternalDataByKey(order, Key));
             var info = service.GetFiscalInfo(order.Id);
-            Assert.Equal((2, "s2"), (info.FiscalDocumentNumber, info.FiscalSign));
+            Assert.Equal((3, "s3"), (info.FiscalDocumentNumber, info.FiscalSign));
         }
 
         [Fact]
