@@ -18,11 +18,11 @@ namespace UniversalCommunicatorPlugin.Tests
 
         private class Host : InMemoryOperationService
         {
-            public Action<Guid> Looking;
+            public Action Looking;
 
             public override IOrder GetOrderById(Guid orderId)
             {
-                Looking?.Invoke(orderId);
+                Looking?.Invoke();
                 return base.GetOrderById(orderId);
             }
         }
@@ -45,7 +45,7 @@ namespace UniversalCommunicatorPlugin.Tests
             Assert.Equal(2, service.GetFiscalInfo(order.Id).FiscalDocumentNumber);
             Assert.Null(_host.TryGetOrderExternalDataByKey(order, Key));
             // Newer data comes while the pass writes the older.
-            _host.Looking = _ => { _host.Looking = null; service.AddFiscalInfo(Data(order.Id, 3)); };
+            _host.Looking = () => { _host.Looking = null; service.AddFiscalInfo(Data(order.Id, 3)); };
 
             Thread.Sleep(Tick);
 
@@ -76,7 +76,8 @@ namespace UniversalCommunicatorPlugin.Tests
             Assert.Null(service.GetFiscalInfo(Guid.NewGuid()));
             Assert.Equal(2, service.GetFiscalInfo(missing).FiscalDocumentNumber);
             var order = _host.AddOrder(missing, 2);
-            _host.Looking = _ => { _host.Looking = null; throw new TimeoutException(); };
+            // The next lookup fails once.
+            _host.Looking = () => { _host.Looking = null; throw new TimeoutException(); };
 
             Thread.Sleep(Tick);
             Thread.Sleep(Tick);
