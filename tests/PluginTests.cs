@@ -18,11 +18,12 @@ namespace UniversalCommunicatorPlugin.Tests
 
         private class Host : InMemoryOperationService
         {
-            public Action Looking;
+            // Runs once, during the next lookup.
+            public Action NextLookup;
 
             public override IOrder GetOrderById(Guid orderId)
             {
-                Looking?.Invoke();
+                Interlocked.Exchange(ref NextLookup, null)?.Invoke();
                 return base.GetOrderById(orderId);
             }
         }
@@ -45,7 +46,7 @@ namespace UniversalCommunicatorPlugin.Tests
             Assert.Equal(2, service.GetFiscalInfo(order.Id).FiscalDocumentNumber);
             Assert.Null(_host.TryGetOrderExternalDataByKey(order, Key));
             // Newer data comes while the pass writes the older.
-            _host.Looking = () => { _host.Looking = null; service.AddFiscalInfo(Data(order.Id, 3)); };
+            _host.NextLookup = () => service.AddFiscalInfo(Data(order.Id, 3));
 
             Thread.Sleep(Tick);
 
@@ -76,8 +77,8 @@ namespace UniversalCommunicatorPlugin.Tests
             Assert.Null(service.GetFiscalInfo(Guid.NewGuid()));
             Assert.Equal(2, service.GetFiscalInfo(missing).FiscalDocumentNumber);
             var order = _host.AddOrder(missing, 2);
-            // The next lookup fails once.
-            _host.Looking = () => { _host.Looking = null; throw new TimeoutException(); };
+            // The next lookup fails.
+            _host.NextLookup = () => throw new TimeoutException();
 
             Thread.Sleep(Tick);
             Thread.Sleep(Tick);
